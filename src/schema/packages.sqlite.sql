@@ -1,0 +1,1 @@
+CREATE TABLE Packages (UpdId INTEGER PRIMARY KEY, Dt INTEGER, Command TEXT, Description TEXT);
