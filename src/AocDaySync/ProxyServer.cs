@@ -46,8 +46,7 @@ namespace AocDaySync
 		public DbSyncContext Context { get { return instance_.context_; } }
 
 		/// <summary>
-		/// On failure the error is logged and swallowed, so callers get null instead of an
-		/// exception.
+		/// On failure the error is logged and reaches the caller as a FaultException.
 		/// </summary>
 		public Package GetLastPackage()
 		{
@@ -64,8 +63,8 @@ namespace AocDaySync
 		}
 
 		/// <summary>
-		/// Returns null on any upstream error; the log line also throws when the upstream returns
-		/// null, which lands in the same handler.
+		/// Any upstream error reaches the caller as a FaultException; the log line also throws when
+		/// the upstream returns null, which lands in the same handler.
 		/// </summary>
 		public Package[] GetPackagesForUpdate( int lastId, int max )
 		{
@@ -116,17 +115,11 @@ namespace AocDaySync
 				FaultException fe = (FaultException)e;
 				string msg = "Error encountered at proxy: " + fe.Code.Name;
 				AocDaySyncApp.LogError( e, msg );
-				try {
-					throw e;
-				}
-				catch {}
+				throw e;
 			}
 
 			AocDaySyncApp.LogError( e, e.Message );
-			try {
-				throw new FaultException( e.Message, new FaultCode("A") );
-			}
-			catch {}			
+			throw new FaultException( e.Message, new FaultCode("A") );
 		}
 	}
 }

@@ -126,7 +126,7 @@ namespace Solvelin.DailySync.Commands
 				while( ( ln = sr.ReadLine() ) != null ) {
 					pc++;
 					// empty line
-					if( ln == (rx)(rx_i)"^\\s*\r\n" ) {
+					if( ln == (rx)(rx_i)"^\\s*$" ) {
 						if( pc == 100 ) {
 							pc = 0;
 							Logger.WriteInfo( "execute daily script block" );
