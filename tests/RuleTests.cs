@@ -66,7 +66,7 @@ namespace Tests
 		{
 			Args.ProcessOptions( new string[0], Spec );
 			using( var site = new Site( "a" ) ) {
-				var direct = Site.InDir( site.Dir, () => new DbSyncContext( "SOLVELIN://h:1", null ) );
+				var direct = Site.InDir( site.Dir, () => new DbSyncContext( "solvelin://h:1", null ) );
 				Assert.Equal( "http://h:1/AocdayWebService.asmx", direct.Uri.ToString() );
 				Assert.Equal( "A-online", direct.ConnectedTo );
 				var relayed = Site.InDir( site.Dir, () => new DbSyncContext( "proxy://h:2", null ) );

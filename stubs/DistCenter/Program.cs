@@ -32,7 +32,7 @@ namespace DistCenter
 					ctx.Response.StatusCode = 200;
 				}
 				catch( Exception ex ) {
-					body = new XElement( Soap + "Fault", new XElement( "faultcode", "soap:Server" ), new XElement( "faultstring", ex.Message ) );
+					body = new XElement( Soap + "Fault", new XElement( "faultcode", "soap:Server" ), new XElement( "faultstring", ex.Message ), new XElement( "detail" ) );
 					ctx.Response.StatusCode = 500;
 				}
 				XElement envelope = new XElement( Soap + "Envelope", new XAttribute( XNamespace.Xmlns + "soap", Soap ), new XElement( Soap + "Body", body ) );
