@@ -38,6 +38,8 @@ namespace Microsoft.SqlServer.Management.Common
 			transaction_ = null;
 		}
 
+		public void Disconnect() { connection_.Close(); }
+
 		public int ExecuteNonQuery( string sqlCommand )
 		{
 			if( string.IsNullOrWhiteSpace( sqlCommand ) )

@@ -79,6 +79,12 @@ namespace Tests
 
 				proxy.StandardInput.WriteLine( "quit" );
 				Assert.True( proxy.WaitForExit( 30000 ) );
+
+				// with its input closed, as when started in the background, the proxy goes on serving
+				proxy = site.Start( "aocdaysync.exe", "-proxy -url solvelin://127.0.0.1:" + site.Port + " -listen 127.0.0.1:" + listen, "enter 'quit' to exit" );
+				proxy.StandardInput.Close();
+				Assert.Equal( 0, site.Run( "-url proxy://127.0.0.1:" + listen, out output ) );
+				Assert.Contains( "server = 2, local = 2", output );
 			}
 		}
 

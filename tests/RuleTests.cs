@@ -84,11 +84,25 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SplitterKeepsSemicolonsInStrings_AndDropsBlockComments()
+		public void SplitterKeepsSemicolonsInStrings_AndDropsBlockComments_AndKeepsATriggerWhole()
 		{
 			using( var site = new Site( "a" ) ) {
 				RunScript( site.Connection( "a" ), "CREATE TABLE T (V TEXT);\n/*** header ***/\nINSERT INTO T VALUES ('x; y');insert into T VALUES ('z')\n/*** trailer ***/\n" );
 				Assert.Equal( "x; y|z", site.Query( "a", "SELECT group_concat(V, '|') FROM T" ) );
+
+				RunScript( site.Connection( "a" ), "CREATE TABLE L (V TEXT);\nCREATE TRIGGER TL AFTER INSERT ON T\nBEGIN\n  INSERT INTO L VALUES (new.V);\n  UPDATE L SET V = V || '!';\nEND;\n" );
+				RunScript( site.Connection( "a" ), "INSERT INTO T VALUES ('w');" );
+				Assert.Equal( "w!", site.Query( "a", "SELECT group_concat(V, '|') FROM L" ) );
+			}
+		}
+
+		[Fact]
+		public void ZipUnpacksBesideTheArchive()
+		{
+			using( var site = new Site() ) {
+				site.Package( 1, "" );
+				Zip.Decompress( Path.Combine( site.Packages, "aocday_1.pkg" ), null );
+				Assert.True( File.Exists( Path.Combine( site.Packages, "daily.sqlite" ) ) );
 			}
 		}
 

@@ -49,9 +49,11 @@ namespace AocDaySync
 				host.Open();
 				Logger.WriteInfo("Listen at " + proxyUri.AbsoluteUri);
 				Console.WriteLine("enter 'quit' to exit");
-				while ("quit" != Console.ReadLine().Trim().ToLower())
+				string line;
+				while ("quit" != ((line = Console.ReadLine()) ?? "").Trim().ToLower())
 				{
-
+					// input closed (e.g. started in the background): serve until the process is stopped
+					if (line == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 				}
 			} // will close on exit
 

@@ -15,28 +15,32 @@ namespace AocDaySync
             Lzh.Decompress(lzh, dir, files);
         }
         public static void Decompress(string lzh, string targetDir, string[] files) {
-            Process p = new Process();
-            string args = string.Format("e /nxmc \"{0}\" {1}", lzh, QuoteArgs(files));
-            p.StartInfo.FileName = "lha32.exe";
-            p.StartInfo.WorkingDirectory = targetDir;
-            p.StartInfo.UseShellExecute = false;  // To disable the command shell
-            p.StartInfo.Arguments = args;
-            p.StartInfo.RedirectStandardOutput = true; 
-            p.StartInfo.RedirectStandardError = true;
-            try { p.Start(); } catch (Exception){ throw new LzhException(); }
+            using (Process p = new Process()) {
+                string args = string.Format("e /nxmc \"{0}\" {1}", lzh, QuoteArgs(files));
+                p.StartInfo.FileName = "lha32.exe";
+                p.StartInfo.WorkingDirectory = targetDir;
+                p.StartInfo.UseShellExecute = false;  // To disable the command shell
+                p.StartInfo.Arguments = args;
+                p.StartInfo.RedirectStandardOutput = true; 
+                p.StartInfo.RedirectStandardError = true;
+                try { p.Start(); } catch (Exception){ throw new LzhException(); }
+                // the output is read and dropped, so a full pipe never blocks lha32
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
 
-            if (!p.WaitForExit(30000))      // wait for 30s for lha32 to exit
-            {
-                p.Kill();
-                throw new LzhException("Timeout");
-            }
-            if (p.ExitCode != 0) {
-                throw new LzhException();
+                if (!p.WaitForExit(30000))      // wait for 30s for lha32 to exit
+                {
+                    p.Kill();
+                    throw new LzhException("Timeout");
+                }
+                if (p.ExitCode != 0) {
+                    throw new LzhException();
+                }
             }
 
         }
         public void Compress( string lzh) {
-                Process p = new Process();
+            using (Process p = new Process()) {
                 string str = string.Format("a  \"{0}\" {1}", lzh, QuoteArgs(files));
                 p.StartInfo.FileName = "lha32.exe";
                 p.StartInfo.UseShellExecute = false;  // To disable the command shell
@@ -45,6 +49,9 @@ namespace AocDaySync
                 p.StartInfo.RedirectStandardError = true;
                 try { p.Start(); }
                 catch (Exception) { throw new LzhException(); }
+                // the output is read and dropped, so a full pipe never blocks lha32
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
 
                 if (! p.WaitForExit(30000))      // wait for 30s for lha32 to exit
                 {
@@ -55,6 +62,7 @@ namespace AocDaySync
                 {
                     throw new LzhException();
                 }
+            }
         }
         private static string QuoteArgs(IEnumerable<string> args) {
             return string.Join(" ", args.Where(a => !string.IsNullOrEmpty(a)).Select(a => "\"" + a.Replace("\"", "") + "\""));

@@ -97,8 +97,8 @@ namespace AocDaySync
 		}
 
 		/// <summary>
-		/// A faulted WCF channel can't be reused, so it is replaced with a new client for the
-		/// context URI before the next request.
+		/// A faulted WCF channel can't be reused, so it is aborted and replaced with a new client for
+		/// the context URI before the next request.
 		/// </summary>
 		private void HandleError( Exception e )
 		{
@@ -107,6 +107,7 @@ namespace AocDaySync
 				if( instance_.service_ is AocDayWcfClient && 
 					( (AocDayWcfClient)instance_.service_).State == CommunicationState.Faulted ) {
 
+					( (AocDayWcfClient)instance_.service_).Abort();
 					instance_.service_ = AocDayWcfClient.Create( Context.Uri.ToString() );
 				}
 			}

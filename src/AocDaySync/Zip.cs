@@ -10,8 +10,8 @@ namespace AocDaySync {
 		private List<string> files_ = new List<string>();
 		public void AddFile(string file) { files_.Add(file); }
 		public static void Decompress(string lzh, string[] files) {
-			string dir = Path.GetDirectoryName(lzh);
-			Zip.Decompress(lzh, Directory.GetCurrentDirectory(), files);
+			string dir = Path.GetDirectoryName(Path.GetFullPath(lzh));
+			Zip.Decompress(lzh, dir, files);
 		}
 		public static void Decompress(string lzh, string targetDir, string[] files) {
 			FastZip lha = new FastZip();
@@ -27,11 +27,12 @@ namespace AocDaySync {
 		}
 		public void Compress(string lzh) {
 			try {
-				var zp = ZipFile.Create(lzh);
-				zp.BeginUpdate();
-				foreach (string f in files_) zp.Add(f);
-				zp.CommitUpdate();
-				zp.Close();
+				using (var zp = ZipFile.Create(lzh)) {
+					zp.BeginUpdate();
+					foreach (string f in files_) zp.Add(f);
+					zp.CommitUpdate();
+					zp.Close();
+				}
 			}  catch (Exception) {
 				Logger.WriteError("fail to zip " + lzh);
 				throw;

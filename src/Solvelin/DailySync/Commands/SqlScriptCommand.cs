@@ -156,6 +156,9 @@ namespace Solvelin.DailySync.Commands
 
 				throw; // original
 			}
+			finally {
+				svrconn.Disconnect();
+			}
 
 		}
 
