@@ -17,6 +17,18 @@ namespace Solvelin.DailySync.Commands
 	/// </summary>
 	public class SqliteScriptCommand : SqlScriptCommand
 	{
+		// A CREATE TRIGGER whose body has not reached its END yet.
+		static readonly Regex rx_opentrigger = new Regex(@"^CREATE\s+(TEMP\s+|TEMPORARY\s+)?TRIGGER\b(?!.*\bEND\s*;?$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+		// The statements of an open trigger's body join it; any other statement stands alone.
+		static void AddStatement(List<string> cmds, string statement)
+		{
+			if (cmds.Count > 0 && rx_opentrigger.IsMatch(cmds[cmds.Count - 1]))
+				cmds[cmds.Count - 1] += "\n" + statement;
+			else
+				cmds.Add(statement);
+		}
+
 		protected override void OsqlExecuteScript()
 		{
 			Logger.WriteWarning( "sqlite not support osql" );
@@ -40,8 +52,6 @@ namespace Solvelin.DailySync.Commands
 
 			Regex xrx = new Regex(@"(?:^|(\*/|;)\s*|\r?\n)\s*(INSERT |UPDATE |DELETE |CREATE |ALTER |DROP |PRAGMA |VACUUM )", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			Regex rx_blockc = new Regex(@"^\s*/\*\*\*.*?\*\*\*/\s*$", RegexOptions.Multiline | RegexOptions.Compiled);
-			// A CREATE TRIGGER whose body has not reached its END yet: the statements of the body join it.
-			Regex rx_opentrigger = new Regex(@"^CREATE\s+(TEMP\s+|TEMPORARY\s+)?TRIGGER\b(?!.*\bEND\s*;?$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
 			string remain = script;
 			int allcount = 0;
@@ -67,10 +77,7 @@ namespace Solvelin.DailySync.Commands
 						{
 							// The keyword was consumed by the previous match, so it is prepended
 							// again here.
-							if (cmds.Count > 0 && rx_opentrigger.IsMatch(cmds[cmds.Count - 1]))
-								cmds[cmds.Count - 1] += "\n" + sep + cmd;
-							else
-								cmds.Add(sep + cmd);
+							AddStatement(cmds, sep + cmd);
 						}
 					}
 
@@ -94,10 +101,7 @@ namespace Solvelin.DailySync.Commands
 						remain = rx_blockc.Replace(remain, "").Trim();
 						if (remain == "")
 							break;
-						if (cmds.Count > 0 && rx_opentrigger.IsMatch(cmds[cmds.Count - 1]))
-							cmds[cmds.Count - 1] += "\n" + sep + remain.Trim();
-						else
-							cmds.Add(sep + remain.Trim());
+						AddStatement(cmds, sep + remain.Trim());
 						break;
 					}
 					// No keyword in the window: grow it by 10000 until it reaches the end of the
