@@ -47,11 +47,11 @@ namespace AocDaySync
         }
 
 		public  static AocDayWcfClient Create(string uri) {
-			XmlDictionaryReaderQuotas quotes = new XmlDictionaryReaderQuotas();
-			quotes.MaxArrayLength = int.MaxValue;
+			XmlDictionaryReaderQuotas quotas = new XmlDictionaryReaderQuotas();
+			quotas.MaxArrayLength = int.MaxValue;
 			NetTcpBinding tcpBinding = new NetTcpBinding();
 			tcpBinding.MaxReceivedMessageSize = int.MaxValue;
-			tcpBinding.ReaderQuotas = quotes;
+			tcpBinding.ReaderQuotas = quotas;
 			tcpBinding.Security.Mode = SecurityMode.None;
 			EndpointAddress endpointAddress = new EndpointAddress(uri);
 			return new AocDayWcfClient(tcpBinding, endpointAddress);

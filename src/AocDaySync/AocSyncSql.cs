@@ -23,9 +23,9 @@ namespace AocDaySync {
 				object result = cmdObj.ExecuteScalar();
 				if (result is System.DBNull ) { return 0; } 
 				return System.Convert.ToInt32(result);
-			} catch (System.Exception exc0) {
+			} catch (System.Exception exc) {
 				Aoc.Logger.WriteError("fail requsting last package from " + connection_.ConnectionString);
-				exp = exc0;
+				exp = exc;
 			} finally {
 				if (state != System.Data.ConnectionState.Open) { connection_.Close(); }
 			}
@@ -36,7 +36,7 @@ namespace AocDaySync {
 			System.Exception exp = null;
 			string dtstr = "'"+dt.ToString("yyyyMMdd")+"'";
 			if (connection_ is SQLiteConnection) {
-				dtstr = System.Convert.ToInt32((dt - new System.DateTime(1970,1,1)).Days).ToString(); 
+				dtstr = (dt - new System.DateTime(1970,1,1)).Days.ToString(); 
 			}
 			string query = string.Format(
 				@"INSERT INTO Packages ( UpdId ,Dt , Command ,Description)
@@ -56,9 +56,9 @@ VALUES  ({0}, {1}, @command, @description)", id, dtstr);
 				cmdObj.Parameters.Add(descriptionParam);
 				cmdObj.ExecuteNonQuery();
 				return;
-			} catch (System.Exception exc0) {
+			} catch (System.Exception exc) {
 				Aoc.Logger.WriteError("fail requsting last package from " + connection_.ConnectionString);
-				exp = exc0;
+				exp = exc;
 			} finally {
 				if (state != System.Data.ConnectionState.Open) { connection_.Close(); }
 			}

@@ -79,9 +79,9 @@ namespace AocDaySync
 		private void SyncAll() {
 			Logger.WriteInfo("sync all");
 			try {
-				foreach (string _name in Context.Connections) {
-					Logger.WriteInfo("sync for connection: "+_name);
-					SyncDb(_name);
+				foreach (string name in Context.Connections) {
+					Logger.WriteInfo("sync for connection: "+name);
+					SyncDb(name);
 				} 
 			} 
 			//Soap == wevservice fail excption
@@ -106,12 +106,12 @@ namespace AocDaySync
 		private void SyncDb(string name) {
 			AocSyncSql db = Context.GetSyncQ(name);
 			Logger.WriteInfo("quering packages...");
-			Package packageFirst = serviceClient_.GetLastPackage();
-			if (packageFirst == null)  {
+			Package lastPackage = serviceClient_.GetLastPackage();
+			if (lastPackage == null)  {
 				Logger.WriteError("No packages found on server");
 				return;
 			} 
-			int lastPackageId = packageFirst.UpdateId; 
+			int lastPackageId = lastPackage.UpdateId; 
 			int lastId = db.GetLastPackageId();
 			Logger.WriteInfo("dbsync identity '{0}': server = {1}, local = {2}", name, lastPackageId, lastId);
 			if (lastPackageId > lastId) { 

@@ -24,7 +24,7 @@ namespace AocDaySync {
 			if (IsProxy)
 			{
 				if (string.IsNullOrEmpty( ProxyUrl )) {
-					ProxyUrl = "localhost:7777"; ; 
+					ProxyUrl = "localhost:7777";
 				}
 			} else { LoadConnections(); }  
 		}
@@ -46,7 +46,7 @@ namespace AocDaySync {
 			if (! connectionsSqlCommands_.ContainsKey(connectionName) )
 				throw new Exception("unkown connection name: " + connectionName);
 			Trace.Assert(connections_.ContainsKey(connectionName), "internal error - not in connection " + connectionName);
-			return connectionsSqlCommands_[connectionName](connectionName); ;
+			return connectionsSqlCommands_[connectionName](connectionName);
 		}
 		public string GetConnectionString(string name) {
 			return connections_[name];
@@ -64,8 +64,8 @@ namespace AocDaySync {
 				if (l == (rx)@"^\s*\#.*$") continue;
 				if (l == (rx)@"^\s*(\w+)\s*=\s*(.+)$") {
 					string name = rx.D1;
-					string class_ = rx.D2;
-					connections_.Add(name, class_);
+					string connstr = rx.D2;
+					connections_.Add(name, connstr);
 					connectionsSqlCommands_.Add(name, SqlScriptCommandFactory);
 				}
 			}

@@ -9,32 +9,32 @@ namespace AocDaySync {
 	public class Zip : FastZipEvents {
 		private List<string> files_ = new List<string>();
 		public void AddFile(string file) { files_.Add(file); }
-		public static void Decompress(string lzh, string[] files) {
-			string dir = Path.GetDirectoryName(Path.GetFullPath(lzh));
-			Zip.Decompress(lzh, dir, files);
+		public static void Decompress(string archive, string[] files) {
+			string dir = Path.GetDirectoryName(Path.GetFullPath(archive));
+			Zip.Decompress(archive, dir, files);
 		}
-		public static void Decompress(string lzh, string targetDir, string[] files) {
-			FastZip lha = new FastZip();
-			if (files == null) lha.ExtractZip(lzh, targetDir,null);
+		public static void Decompress(string archive, string targetDir, string[] files) {
+			FastZip fastZip = new FastZip();
+			if (files == null) fastZip.ExtractZip(archive, targetDir,null);
 			else foreach (string f in files)
-				lha.ExtractZip(lzh, targetDir, f);
+				fastZip.ExtractZip(archive, targetDir, f);
 
 		}
-		public static void Compress(string lzh, string[] files) {
+		public static void Compress(string archive, string[] files) {
 			Zip zip = new Zip();
 			zip.files_ = new System.Collections.Generic.List<string>(files );
-			zip.Compress( lzh);
+			zip.Compress( archive);
 		}
-		public void Compress(string lzh) {
+		public void Compress(string archive) {
 			try {
-				using (var zp = ZipFile.Create(lzh)) {
+				using (var zp = ZipFile.Create(archive)) {
 					zp.BeginUpdate();
 					foreach (string f in files_) zp.Add(f);
 					zp.CommitUpdate();
 					zp.Close();
 				}
 			}  catch (Exception) {
-				Logger.WriteError("fail to zip " + lzh);
+				Logger.WriteError("fail to zip " + archive);
 				throw;
 			}
 

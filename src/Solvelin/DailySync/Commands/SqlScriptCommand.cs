@@ -77,15 +77,15 @@ namespace Solvelin.DailySync.Commands
 		protected virtual void OsqlExecuteScript()
 		{
 			Process proc = new Process();
-			ProcessStartInfo ofo = new ProcessStartInfo("osql.exe");
-			ofo.Arguments = ConvertSqlConnectionToOsqlArg( ConnectionString );
+			ProcessStartInfo startInfo = new ProcessStartInfo("osql.exe");
+			startInfo.Arguments = ConvertSqlConnectionToOsqlArg( ConnectionString );
 			if( InputKind == SqlInputKind.InlineScript )
-				ofo.Arguments += String.Format( " -Q {0}", QuoteArg( Script ) );
+				startInfo.Arguments += String.Format( " -Q {0}", QuoteArg( Script ) );
 			else
-				ofo.Arguments += String.Format( " -i {0}", QuoteArg( Script ) );
+				startInfo.Arguments += String.Format( " -i {0}", QuoteArg( Script ) );
 
 
-			proc.StartInfo = ofo;
+			proc.StartInfo = startInfo;
 
 			if( !proc.Start() )
 				throw new Exception( "fail to run osql" );

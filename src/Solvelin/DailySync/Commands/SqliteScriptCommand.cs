@@ -50,7 +50,7 @@ namespace Solvelin.DailySync.Commands
 			Stopwatch timer = new Stopwatch();
 			timer.Start();
 
-			Regex xrx = new Regex(@"(?:^|(\*/|;)\s*|\r?\n)\s*(INSERT |UPDATE |DELETE |CREATE |ALTER |DROP |PRAGMA |VACUUM )", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+			Regex rx_keyword = new Regex(@"(?:^|(\*/|;)\s*|\r?\n)\s*(INSERT |UPDATE |DELETE |CREATE |ALTER |DROP |PRAGMA |VACUUM )", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			Regex rx_blockc = new Regex(@"^\s*/\*\*\*.*?\*\*\*/\s*$", RegexOptions.Multiline | RegexOptions.Compiled);
 
 			string remain = script;
@@ -60,13 +60,13 @@ namespace Solvelin.DailySync.Commands
 
 			while (true)
 			{
-				Match m = xrx.Match(remain);
+				Match m = rx_keyword.Match(remain);
 				if (m != null && m.Success)
 				{
 					string all = m.Groups[0].Value;
-					string malsd = m.Groups[1].Value;
+					string terminator = m.Groups[1].Value;
 					string action = m.Groups[2].Value;
-					cmd = m.Result("$`") + malsd;
+					cmd = m.Result("$`") + terminator;
 					cmd = cmd.Trim();
 					int mindex = m.Index;
 
